@@ -393,6 +393,14 @@ public sealed class FunctionData : IRefreshablePointDataSource
         if (SamplingMode == FunctionSamplingMode.ExplicitPoints)
             return;
 
+        // Discrete samples at DiscreteStep on the grid TryGetPoint snaps to: from DomainStart, or
+        // the multiples of DiscreteStep inside the visible range.
+        if (SamplingMode == FunctionSamplingMode.Discrete)
+        {
+            GenerateData(DiscreteStep, Math.Ceiling(visibleXStart / DiscreteStep) * DiscreteStep, Math.Floor(visibleXEnd / DiscreteStep) * DiscreteStep);
+            return;
+        }
+
         // An explicit domain still takes precedence over the visible range passed here.
         GenerateData(suggestedStep, visibleXStart, visibleXEnd);
     }

@@ -56,6 +56,20 @@ public class FunctionDataTests
     }
 
     [Fact]
+    public void Refresh_InDiscreteMode_SamplesAtDiscreteStepOnTheSnapGrid()
+    {
+        var domainless = new FunctionData("x^2", FunctionSamplingMode.Discrete, 1);
+        var bounded = new FunctionData("x/2", 0.0, 2.0, FunctionSamplingMode.Discrete, 0.5);
+
+        domainless.Refresh(-3.7, 4.2, 0.01);
+        bounded.Refresh(-4, 4, 0.01);
+
+        Assert.Equal(new[] { -3.0, -2.0, -1.0, 0.0, 1.0, 2.0, 3.0, 4.0 }, Xs(domainless));
+        Assert.Equal(new Point(4, 16), domainless.Segments[0].Last());
+        Assert.Equal(new[] { 0.0, 0.5, 1.0, 1.5, 2.0 }, Xs(bounded));
+    }
+
+    [Fact]
     public void TryGetPoint_InDiscreteMode_SnapsToDomainStartPlusSteps()
     {
         var bounded = new FunctionData("x", 0.25, 5.0, FunctionSamplingMode.Discrete, 0.5);
