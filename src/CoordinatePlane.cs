@@ -784,11 +784,9 @@ public class CoordinatePlane : Canvas
         bool cameraMoved = false;
         if (Options.IsMovable && _isDragging)
         {
-            double dx = pos.X - _lastMousePosition.X;
-            // Only horizontal movement is tested, so a purely vertical drag never pans. Once dx
-            // reaches 3 px, the whole vector is applied, vertical part included. The last position
-            // stays put until then, so small moves add up.
-            if (Math.Abs(dx) >= ClickDistanceThreshold)
+            // The length of the whole move is tested, so a drag in any direction pans once it
+            // reaches 3 px. The last position stays put until then, so small moves add up.
+            if ((pos - _lastMousePosition).Length >= ClickDistanceThreshold)
             {
                 TranslateOrigin(pos - _lastMousePosition);
                 _lastMousePosition = pos;
