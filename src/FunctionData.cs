@@ -394,10 +394,11 @@ public sealed class FunctionData : IRefreshablePointDataSource
             return;
 
         // Discrete samples at DiscreteStep on the grid TryGetPoint snaps to: from DomainStart, or
-        // the multiples of DiscreteStep inside the visible range.
+        // the visible range rounded outwards to multiples of DiscreteStep, so a dot may lie just past
+        // each edge, as curves run past the plane's edges.
         if (SamplingMode == FunctionSamplingMode.Discrete)
         {
-            GenerateData(DiscreteStep, Math.Ceiling(visibleXStart / DiscreteStep) * DiscreteStep, Math.Floor(visibleXEnd / DiscreteStep) * DiscreteStep);
+            GenerateData(DiscreteStep, Math.Floor(visibleXStart / DiscreteStep) * DiscreteStep, Math.Ceiling(visibleXEnd / DiscreteStep) * DiscreteStep);
             return;
         }
 

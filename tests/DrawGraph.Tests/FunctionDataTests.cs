@@ -64,9 +64,13 @@ public class FunctionDataTests
         domainless.Refresh(-3.7, 4.2, 0.01);
         bounded.Refresh(-4, 4, 0.01);
 
-        Assert.Equal(new[] { -3.0, -2.0, -1.0, 0.0, 1.0, 2.0, 3.0, 4.0 }, Xs(domainless));
-        Assert.Equal(new Point(4, 16), domainless.Segments[0].Last());
+        Assert.Equal(new[] { -4.0, -3.0, -2.0, -1.0, 0.0, 1.0, 2.0, 3.0, 4.0, 5.0 }, Xs(domainless));
+        Assert.Equal(new Point(5, 25), domainless.Segments[0].Last());
         Assert.Equal(new[] { 0.0, 0.5, 1.0, 1.5, 2.0 }, Xs(bounded));
+
+        domainless.Refresh(-0.4, 0.4, 0.001);
+
+        Assert.Equal(new[] { new Point(-1, 1), new Point(0, 0), new Point(1, 1) }, domainless.Segments.SelectMany(s => s));
     }
 
     [Fact]
