@@ -67,6 +67,7 @@ public class FunctionDataTests
         Assert.Equal(new[] { -4.0, -3.0, -2.0, -1.0, 0.0, 1.0, 2.0, 3.0, 4.0, 5.0 }, Xs(domainless));
         Assert.Equal(new Point(5, 25), domainless.Segments[0].Last());
         Assert.Equal(new[] { 0.0, 0.5, 1.0, 1.5, 2.0 }, Xs(bounded));
+        Assert.All(bounded.Segments[0], p => Assert.True(bounded.TryGetPoint(p.X, out var read) && read == p));
 
         domainless.Refresh(-0.4, 0.4, 0.001);
 
