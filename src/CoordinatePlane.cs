@@ -836,8 +836,8 @@ public class CoordinatePlane : Canvas
             // doubles and the intervals reset to 100, so 1 unit per 50 px becomes 2 units per 100
             // px, the same scale. Either way YUnit is derived again from AxisRatio, which replaces
             // any YUnit that was set separately.
-            _xCanvasInterval = Math.Max(10, _xCanvasInterval - MinCanvasInterval);
-            _yCanvasInterval = Math.Max(10, _yCanvasInterval - MinCanvasInterval);
+            _xCanvasInterval = Math.Max(MinCanvasInterval, _xCanvasInterval - MinCanvasInterval);
+            _yCanvasInterval = Math.Max(MinCanvasInterval, _yCanvasInterval - MinCanvasInterval);
             if (_xCanvasInterval <= 50 || _yCanvasInterval <= 50)
             {
                 XUnit *= 2;
