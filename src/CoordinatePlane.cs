@@ -69,13 +69,13 @@ public class CoordinatePlane : Canvas
     /// </summary>
     private const double GuideLineCoincidenceEpsilonPixels = 0.5;
 
-    private const double XTickDirection = 5.0;
-    private const double VerticalYTickDirection = 5.0;
+    private const double XLabelOffset = 5.0;
+    private const double AxisLabelOffset = 5.0;
     /// <summary>
-    /// These are label offsets in px. VerticalYTickDirection also sets how far y-axis labels sit
-    /// from the vertical axis.
+    /// These are label offsets in px: beside a vertical grid line, away from the axis, and above
+    /// a horizontal grid line.
     /// </summary>
-    private const double HorizontalYTickDirection = 20.0;
+    private const double YLabelOffset = 20.0;
 
     public event EventHandler? CoordinateChanged;
 
@@ -991,11 +991,11 @@ public class CoordinatePlane : Canvas
                 textLabel.Text = FormatUnitLabel(index, XUnit, positiveDirection);
 
                 if (positiveDirection)
-                    Canvas.SetLeft(textLabel, x + XTickDirection);
+                    Canvas.SetLeft(textLabel, x + XLabelOffset);
                 else
-                    Canvas.SetRight(textLabel, Width - x + XTickDirection);
+                    Canvas.SetRight(textLabel, Width - x + XLabelOffset);
 
-                Canvas.SetTop(textLabel, Origin.Y + VerticalYTickDirection);
+                Canvas.SetTop(textLabel, Origin.Y + AxisLabelOffset);
             }
             else
             {
@@ -1011,8 +1011,8 @@ public class CoordinatePlane : Canvas
                 // Screen-down is math-negative, so the sign flag is inverted for horizontal lines.
                 textLabel.Text = FormatUnitLabel(index, YUnit, !positiveDirection);
 
-                Canvas.SetLeft(textLabel, Origin.X + VerticalYTickDirection);
-                Canvas.SetTop(textLabel, y - HorizontalYTickDirection);
+                Canvas.SetLeft(textLabel, Origin.X + AxisLabelOffset);
+                Canvas.SetTop(textLabel, y - YLabelOffset);
             }
 
             // A line past the control edge is skipped together with its label.
