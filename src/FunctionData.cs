@@ -301,13 +301,13 @@ public sealed class FunctionData : IRefreshablePointDataSource
 
             // The point is evaluated again rather than read from _segments, so it passes through
             // the domain check in TryEvaluate.
-            if (!TryEvaluate(nearestX, out double _y))
+            if (!TryEvaluate(nearestX, out double nearestY))
             {
                 point = default;
                 return false;
             }
 
-            point = new Point(nearestX, _y);
+            point = new Point(nearestX, nearestY);
             return true;
         }
 
@@ -324,20 +324,20 @@ public sealed class FunctionData : IRefreshablePointDataSource
                 return false;
             }
 
-            if (!TryEvaluate(steppedX, out double y))
+            if (!TryEvaluate(steppedX, out double steppedY))
             {
                 point = default;
                 return false;
             }
 
-            point = new Point(steppedX, y);
+            point = new Point(steppedX, steppedY);
             return true;
         }
 
         // Continuous mode evaluates exactly at x without snapping to a sample position.
-        if (TryEvaluate(x, out double _y2))
+        if (TryEvaluate(x, out double y))
         {
-            point = new Point(x, _y2);
+            point = new Point(x, y);
             return true;
         }
 
